@@ -1,0 +1,18 @@
+using Clients.SailPlay.Models;
+using RestSharp;
+
+namespace Clients.SailPlay.Interfaces
+{
+    /// <summary>
+    /// Клиент атрибутов покупок SailPlay
+    /// </summary>
+    public interface IPurchaseClient
+    {
+        RestResponse<PurchaseAttributes> GetPurchaseAttribute();
+
+        /// <summary>
+        /// Создаёт строковый атрибут покупки
+        /// </summary>
+        RestResponse<PurchaseAttribute> CreatePurchaseAttribute(string alias);
+    }
+}
