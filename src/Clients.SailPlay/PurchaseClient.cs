@@ -4,40 +4,34 @@ using RestSharp;
 
 namespace Clients.SailPlay
 {
-    /// <summary>
-    /// Клиент атрибутов покупок SailPlay по HTTP
-    /// </summary>
     public class PurchaseClient : IPurchaseClient
     {
-        private readonly RestClient _client;
+        private readonly string _server;
         private readonly string _storeDepartmentId;
-        private readonly string _storeDepartmentKey;
-        private readonly string _pinCode;
+        private readonly RestRequest _login;
+        private RestClient _client;
 
         public PurchaseClient(string server, string storeDepartmentId, string storeDepartmentKey, string pinCode)
         {
-            _client = new RestClient(server);
+            _server = server;
             _storeDepartmentId = storeDepartmentId;
-            _storeDepartmentKey = storeDepartmentKey;
-            _pinCode = pinCode;
+            _login = new RestRequest("api/v2/login/").AddQueryParameter("store_department_id", storeDepartmentId)
+                .AddQueryParameter("store_department_key", storeDepartmentKey).AddQueryParameter("pin_code", pinCode);
         }
 
-        /// <inheritdoc />
         public RestResponse<PurchaseAttributes> GetPurchaseAttribute() =>
-            _client.ExecuteGet<PurchaseAttributes>(Authorized("api/v2/purchases/attributes/list/"));
+            Client.ExecuteGet<PurchaseAttributes>(Authorized("api/v2/purchases/attributes/list/"));
 
-        /// <inheritdoc />
         public RestResponse<PurchaseAttribute> CreatePurchaseAttribute(string alias) =>
-            _client.ExecuteGet<PurchaseAttribute>(Authorized("api/v2/purchases/attributes/add/")
+            Client.ExecuteGet<PurchaseAttribute>(Authorized("api/v2/purchases/attributes/add/")
                 .AddQueryParameter("alias", alias).AddQueryParameter("type", "string"));
+
+        private RestClient Client => _client ?? (_client = new RestClient(_server));
 
         private RestRequest Authorized(string resource)
         {
-            var login = _client.ExecuteGet<Login>(new RestRequest("api/v2/login/")
-                .AddQueryParameter("store_department_id", _storeDepartmentId)
-                .AddQueryParameter("store_department_key", _storeDepartmentKey)
-                .AddQueryParameter("pin_code", _pinCode));
-            return new RestRequest(resource).AddQueryParameter("token", login.Data?.Token ?? "")
+            var token = Client.ExecuteGet<Login>(_login).Data?.Token ?? "";
+            return new RestRequest(resource).AddQueryParameter("token", token)
                 .AddQueryParameter("store_department_id", _storeDepartmentId);
         }
 

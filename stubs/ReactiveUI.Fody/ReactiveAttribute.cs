@@ -3,7 +3,6 @@ using System;
 
 namespace ReactiveUI.Fody.Helpers
 {
-    [AttributeUsage(AttributeTargets.Property)]
     public sealed class ReactiveAttribute : Attribute
     {
     }

@@ -1,7 +1,6 @@
 // Заглушка сервера SailPlay: HttpListener на 127.0.0.1 со входом и атрибутами покупок API v2.
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -38,7 +37,7 @@ namespace SailPlay.Stub
             while (true)
             {
                 var context = await _listener.GetContextAsync();
-                var answer = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString);
+                var answer = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString.Get);
                 if (answer is string message)
                 {
                     context.Response.StatusCode = 400;
@@ -46,22 +45,21 @@ namespace SailPlay.Stub
                 }
 
                 var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer));
-                context.Response.ContentType = "application/json";
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }
         }
 
-        private object Answer(string path, NameValueCollection query)
+        private object Answer(string path, Func<string, string> query)
         {
             if (path == "/api/v2/login/")
-                return $"{query["store_department_id"]}|{query["store_department_key"]}|{query["pin_code"]}" == _login
+                return $"{query("store_department_id")}|{query("store_department_key")}|{query("pin_code")}" == _login
                     ? new { status = "ok", token = _token }
                     : (object)"Wrong login";
-            if (query["token"] != _token) return "Invalid token";
+            if (query("token") != _token) return "Invalid token";
             if (path == "/api/v2/purchases/attributes/list/")
                 return new { status = "ok", attributes = Attributes.Select((a, i) => new { id = i + 1, alias = a }) };
-            var alias = query["alias"];
+            var alias = query("alias");
             if (path != "/api/v2/purchases/attributes/add/" || Attributes.Contains(alias)) return "Wrong attribute";
             Attributes.Add(alias);
             return new { status = "ok", id = Attributes.Count, alias };

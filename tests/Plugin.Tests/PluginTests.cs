@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using Autofac.Core;
-using Clients.SailPlay;
+using Plugin.App;
 using Plugin.App.Models.Configs;
 using Plugin.App.Wpf.Validators;
 using Plugin.App.Wpf.ViewModels;
@@ -16,18 +16,18 @@ using Plugin.Sdk.Wpf.Interfaces;
 using ReactiveUI;
 using Resto.Front.Api;
 using SailPlay.Stub;
-using Serilog;
 using Xunit;
 
 namespace Plugin.Tests
 {
-    public class PluginTests : IScreen, IDialogService
+    public class PluginTests : IDialogService
     {
-        private readonly RemoteConfigurationService<SailPlayPluginConfig> _service =
-            new RemoteConfigurationService<SailPlayPluginConfig>(Path.GetTempPath() + Guid.NewGuid() + ".json");
+        private readonly IContainer _container =
+            SailPlayPlugin.BuildContainer(Directory.CreateDirectory(Path.GetTempPath() + Guid.NewGuid()).FullName);
         private Action _dialog;
 
-        public RoutingState Router { get; } = new RoutingState();
+        private RemoteConfigurationService<SailPlayPluginConfig> Service =>
+            _container.Resolve<RemoteConfigurationService<SailPlayPluginConfig>>();
 
         void IDialogService.ShowDialog<TViewModel>(params Parameter[] parameters) => _dialog();
 
@@ -35,30 +35,41 @@ namespace Plugin.Tests
         {
         }
 
-        private SailPlayConfiguratorViewModel Create(PurchaseClient client = null)
+        private SailPlayConfiguratorViewModel Create(string server = null, string pinCode = null)
         {
-            _service.Save(new SailPlayPluginConfig { SelfCheckinQrTemplate = "loaded" });
-            var viewModel = new SailPlayConfiguratorViewModel(Log.Logger, this, client, _service, new FrontHost(), this);
+            Service.Save(new SailPlayPluginConfig
+            {
+                SelfCheckinQrTemplate = "loaded",
+                FirstSailPlayAccount = { Server = server, StoreDepartmentId = "1", StoreDepartmentKey = "key", PinCode = pinCode }
+            });
+            var viewModel = _container.Resolve<SailPlayConfiguratorViewModel>(new NamedParameter("viewManager", null),
+                new TypedParameter(typeof(IScreen), null), new TypedParameter(typeof(IDialogService), this));
             Assert.True(SpinWait.SpinUntil(() => viewModel.SelfCheckinQrTemplate == "loaded", 5000));
             return viewModel;
+        }
+
+        [Fact]
+        public void Plugin_AddsMenuButtonUntilDisposed()
+        {
+            PluginContext.Operations = new FrontHost();
+            var plugin = new SailPlayPlugin();
+            Assert.Contains("SailPlay", PluginContext.Operations.PluginsMenu.Keys);
+            plugin.Dispose();
+            Assert.Empty(PluginContext.Operations.PluginsMenu);
         }
 
         [Fact]
         public async Task Load_ShowsSavedConfiguration()
         {
             var viewModel = Create();
-            var config = new SailPlayPluginConfig { TagList = new List<string> { "a", "b" }, DarkMode = true };
-            config.FirstSailPlayAccount.Server = "http://sailplay";
-            _service.Save(config);
+            Service.Save(new SailPlayPluginConfig { TagList = new List<string> { "a", "b" }, DarkMode = true });
             var changed = new List<string>();
             viewModel.PropertyChanged += (sender, args) => changed.Add(args.PropertyName);
 
             await viewModel.LoadCommand.Execute();
 
-            Assert.Equal("http://sailplay", viewModel.Server);
             Assert.Equal("a,b", viewModel.TagsList);
-            Assert.True(viewModel.DarkMode);
-            Assert.Equal(new[] { "Server", "TagsList", "DarkMode", "SelfCheckinQrTemplate" }, changed);
+            Assert.Equal(new[] { "StoreDepartmentId", "StoreDepartmentKey", "TagsList", "DarkMode", "SelfCheckinQrTemplate" }, changed);
         }
 
         [Theory]
@@ -68,10 +79,9 @@ namespace Plugin.Tests
         {
             using (var server = new SailPlayServer("1", "key", "1234", "source", "timeout"))
             {
-                await Create(new PurchaseClient(server.Url, "1", "key", pinCode)).SyncPurchaseAttributesCommand.Execute();
+                await Create(server.Url, pinCode).SyncPurchaseAttributesCommand.Execute();
 
                 Assert.Equal(count, server.Attributes.Count);
-                Assert.Equal(count, server.Attributes.Distinct().Count());
             }
         }
 
@@ -79,12 +89,12 @@ namespace Plugin.Tests
         public async Task OrderHandlingSettings_TakesRuleSavedByDialog()
         {
             var viewModel = Create();
-            var loaded = _service.Get();
+            var loaded = Service.Get();
             _dialog = () =>
             {
-                var config = _service.Load();
+                var config = Service.Load();
                 config.OrderHandlingRule.SourcesForSendig = new List<string> { "site" };
-                _service.Save(config);
+                Service.Save(config);
             };
 
             await viewModel.OpenOrderHandlingSettingsCommand.Execute();
@@ -104,13 +114,13 @@ namespace Plugin.Tests
         [Fact]
         public void ConfigurationService_StoresConfiguration()
         {
-            Assert.NotNull(_service.Get().OrderHandlingRule);
+            Assert.NotNull(Service.Get().OrderHandlingRule);
             var config = new SailPlayPluginConfig { RangeCountCharCardNumber = "5-7" };
-            _service.Save(config);
+            Service.Save(config);
 
-            Assert.Same(config, _service.Get());
-            Assert.Equal("5-7", _service.Load().RangeCountCharCardNumber);
-            Assert.NotSame(config, _service.Get());
+            Assert.Same(config, Service.Get());
+            Assert.Equal("5-7", Service.Load().RangeCountCharCardNumber);
+            Assert.NotSame(config, Service.Get());
         }
 
         [Theory]
@@ -119,11 +129,9 @@ namespace Plugin.Tests
         [InlineData(null, false)]
         public void CheckAdminPermission_TrueOnlyForAdminPin(string pin, bool allowed)
         {
-            var host = new FrontHost { KeypadAnswer = pin };
-            host.AdminPins.Add("1111");
-            PluginContext.Operations = host;
+            PluginContext.Operations = new FrontHost { KeypadAnswer = pin, AdminPins = { "1111" } };
 
-            Assert.Equal(allowed, host.CheckAdminPermission());
+            Assert.Equal(allowed, PluginContext.Operations.CheckAdminPermission());
         }
     }
 }

@@ -10,9 +10,6 @@ namespace Clients.SailPlay.Interfaces
     {
         RestResponse<PurchaseAttributes> GetPurchaseAttribute();
 
-        /// <summary>
-        /// Создаёт строковый атрибут покупки
-        /// </summary>
         RestResponse<PurchaseAttribute> CreatePurchaseAttribute(string alias);
     }
 }

@@ -58,18 +58,14 @@ namespace Plugin.App.Wpf.ViewModels
         [Reactive]
         public bool SendingDeliveryWithoutSource { get; set; }
         /// <summary>
-        /// Источники заказов для отправки
+        /// Источники заказов через запятую
         /// </summary>
         [Reactive]
         public string SourcesForSendig { get; set; }
-        /// <summary>
-        /// Команда сохранения настроек
-        /// </summary>
         public ReactiveCommand<Unit, Unit> SaveCommand { get; }
-        /// <summary>
-        /// Команда закрытия формы
-        /// </summary>
         public ReactiveCommand<Unit, Unit> CloseCommand { get; }
+        public string UrlPathSegment { get; }
+        public IScreen HostScreen { get; }
 
         private void Save()
         {
@@ -82,11 +78,11 @@ namespace Plugin.App.Wpf.ViewModels
             }
 
             var config = _configurationService.Load();
-            config.OrderHandlingRule.SendingHallOrders = SendingHallOrders;
-            config.OrderHandlingRule.SendingDeliveryOrders = SendingDeliveryOrders;
-            config.OrderHandlingRule.SendingDeliveryWithoutSource = SendingDeliveryWithoutSource;
-            config.OrderHandlingRule.SourcesForSendig = SourcesForSendig?
-                .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var rule = config.OrderHandlingRule;
+            rule.SendingHallOrders = SendingHallOrders;
+            rule.SendingDeliveryOrders = SendingDeliveryOrders;
+            rule.SendingDeliveryWithoutSource = SendingDeliveryWithoutSource;
+            rule.SourcesForSendig = SourcesForSendig?.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             _configurationService.Save(config);
             Close();
         }
@@ -96,11 +92,5 @@ namespace Plugin.App.Wpf.ViewModels
             var view = (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen)?.View;
             view?.Dispatcher.Invoke(view.Close);
         }
-
-        /// <inheritdoc />
-        public string UrlPathSegment { get; }
-
-        /// <inheritdoc />
-        public IScreen HostScreen { get; }
     }
 }

@@ -17,16 +17,13 @@ namespace Plugin.Sdk.Services
         }
 
         /// <summary>
-        /// Читает сохранённую конфигурацию (новую, если её нет) и делает её текущей
+        /// Читает конфигурацию (новую, если её нет); Save и Load задают текущую для Get
         /// </summary>
         public T Load() =>
             _current = File.Exists(_path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(_path)) : new T();
 
         public T Get() => _current ?? Load();
 
-        /// <summary>
-        /// Сохраняет конфигурацию и делает её текущей
-        /// </summary>
         public void Save(T config)
         {
             File.WriteAllText(_path, JsonConvert.SerializeObject(config, Formatting.Indented));

@@ -25,9 +25,6 @@ namespace Plugin.App.Models.Configs
         public bool PluginDisabled { get; set; }
     }
 
-    /// <summary>
-    /// Учётная запись SailPlay
-    /// </summary>
     public class SailPlayAccount
     {
         public string Server { get; set; }
@@ -36,9 +33,6 @@ namespace Plugin.App.Models.Configs
         public string StoreDepartmentKey { get; set; }
     }
 
-    /// <summary>
-    /// Правило отправки заказов
-    /// </summary>
     public class OrderHandlingRule
     {
         public bool SendingHallOrders { get; set; }

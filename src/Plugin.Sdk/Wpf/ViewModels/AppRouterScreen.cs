@@ -5,16 +5,13 @@ using ReactiveUI;
 namespace Plugin.Sdk.Wpf.ViewModels
 {
     /// <summary>
-    /// Экран плагина: окно с представлением текущей модели представления
+    /// Экран плагина: окно с представлением текущей модели
     /// </summary>
     public class AppRouterScreen : ReactiveObject, IScreen
     {
-        /// <summary>
-        /// Конструктор; вызывается в потоке окна
-        /// </summary>
         public AppRouterScreen()
         {
-            View = new Window { SizeToContent = SizeToContent.WidthAndHeight, Title = "SailPlay" };
+            View = new Window { SizeToContent = SizeToContent.WidthAndHeight };
             Router.CurrentViewModel.Subscribe(viewModel => View.Dispatcher.Invoke(() =>
             {
                 var view = viewModel == null ? null : ViewLocator.Current.ResolveView(viewModel);
@@ -23,12 +20,8 @@ namespace Plugin.Sdk.Wpf.ViewModels
             }));
         }
 
-        /// <summary>
-        /// Окно
-        /// </summary>
         public Window View { get; }
 
-        /// <inheritdoc />
         public RoutingState Router { get; } = new RoutingState();
     }
 }
