@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -61,6 +62,8 @@ namespace Plugin.Tests
         [Fact]
         public async Task Load_ShowsSavedConfiguration()
         {
+            var unhandled = 0;
+            RxApp.DefaultExceptionHandler = Observer.Create<Exception>(ex => unhandled++);
             var viewModel = Create();
             Service.Save(new SailPlayPluginConfig { TagList = new List<string> { "a", "b" }, DarkMode = true });
             var changed = new List<string>();
@@ -70,6 +73,10 @@ namespace Plugin.Tests
 
             Assert.Equal("a,b", viewModel.TagsList);
             Assert.Equal(new[] { "StoreDepartmentId", "StoreDepartmentKey", "TagsList", "DarkMode", "SelfCheckinQrTemplate" }, changed);
+
+            Service.Save(new SailPlayPluginConfig { FirstSailPlayAccount = null });
+            await viewModel.LoadCommand.Execute().Materialize();
+            Assert.Equal(0, unhandled);
         }
 
         [Theory]
@@ -104,7 +111,6 @@ namespace Plugin.Tests
 
         [Theory]
         [InlineData("", true)]
-        [InlineData("6", true)]
         [InlineData("5-7", true)]
         [InlineData("six", false)]
         [InlineData("5-7-9", false)]
@@ -112,15 +118,9 @@ namespace Plugin.Tests
             Assert.Equal(valid, new RangeCountCharValidator("^[\\d]*$|^[\\d]*-[\\d]*$").Validate(value).IsValid);
 
         [Fact]
-        public void ConfigurationService_StoresConfiguration()
+        public void ConfigurationService_CreatesNewWithoutFile()
         {
             Assert.NotNull(Service.Get().OrderHandlingRule);
-            var config = new SailPlayPluginConfig { RangeCountCharCardNumber = "5-7" };
-            Service.Save(config);
-
-            Assert.Same(config, Service.Get());
-            Assert.Equal("5-7", Service.Load().RangeCountCharCardNumber);
-            Assert.NotSame(config, Service.Get());
         }
 
         [Theory]

@@ -71,6 +71,7 @@ namespace Plugin.App.Wpf.ViewModels
                 .DisposeWith(_compositeDisposable);
             SyncPurchaseAttributesCommand.ThrownExceptions.Subscribe(WriteExceptionToLog)
                 .DisposeWith(_compositeDisposable);
+            LoadCommand.ThrownExceptions.Subscribe(WriteExceptionToLog).DisposeWith(_compositeDisposable);
 
             Observable.RunAsync(LoadCommand.Execute(), _tokenSource.Token);
         }
