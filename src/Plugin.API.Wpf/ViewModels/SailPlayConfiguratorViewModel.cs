@@ -313,8 +313,7 @@ namespace Plugin.App.Wpf.ViewModels
         {
             try
             {
-                var rangeCountCharValidator = new RangeCountCharValidator("^[\\d]*$|^[\\d]*-[\\d]*$");
-                var validationResult = rangeCountCharValidator
+                var validationResult = new RangeCountCharValidator("^[\\d]*$|^[\\d]*-[\\d]*$")
                                                .Validate(RangeCountCharCardNumber);
 
                 if (!validationResult.IsValid)
