@@ -40,7 +40,7 @@ namespace SailPlay.Stub
                 var answer = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString.Get);
                 if (answer is string message)
                 {
-                    context.Response.StatusCode = 400;
+                    context.Response.StatusCode = (int)HttpStatusCode.BadRequest;
                     answer = new { status = "error", message };
                 }
 
