@@ -63,6 +63,7 @@ namespace Plugin.Tests
         public async Task Load_ShowsSavedConfiguration()
         {
             var unhandled = 0;
+            var handler = RxApp.DefaultExceptionHandler;
             RxApp.DefaultExceptionHandler = Observer.Create<Exception>(ex => unhandled++);
             var viewModel = Create();
             Service.Save(new SailPlayPluginConfig { TagList = new List<string> { "a", "b" }, DarkMode = true });
@@ -76,6 +77,7 @@ namespace Plugin.Tests
 
             Service.Save(new SailPlayPluginConfig { FirstSailPlayAccount = null });
             await viewModel.LoadCommand.Execute().Materialize();
+            RxApp.DefaultExceptionHandler = handler;
             Assert.Equal(0, unhandled);
         }
 
